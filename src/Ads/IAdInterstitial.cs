@@ -1,0 +1,9 @@
+using Xamarin.Forms;
+
+namespace Ads
+{
+    public interface IAdInterstitial
+    {
+        bool ShowAd();
+    }
+}

@@ -1,0 +1,16 @@
+/*
+ * Code-behind that only loads its XAML page, a single centered welcome label.
+ */
+using Xamarin.Forms;
+namespace Evvonia
+{
+	[Xamarin.Forms.Xaml.XamlFilePathAttribute("MainPage.xaml")]
+	[System.ComponentModel.DesignTimeVisible(false)]
+	public partial class MainPage : ContentPage
+	{
+		public MainPage()
+		{
+			InitializeComponent();
+		}
+	}
+}

@@ -1,0 +1,24 @@
+/*
+ * Tabbed root holding the dates, teams, filter and info tabs.
+ */
+using Xamarin.Forms;
+
+namespace Evvonia
+{
+	[Xamarin.Forms.Xaml.XamlFilePathAttribute("RootPage.xaml")]
+	public partial class RootPage : Xamarin.Forms.TabbedPage
+	{
+		public RootPage()
+		{
+			InitializeComponent();
+
+			var updates = Helpers.Settings.NewAppUpdates;
+			// Release notes for any pending updates appear modally above the tabs.
+			if (updates.Count > 0)
+			{
+				Navigation.PushModalAsync(new NavigationPage(new VersionUpdateInformationPage(updates)));
+			}
+
+		}
+	}
+}

@@ -1,0 +1,15 @@
+/*
+ * A list cell whose only content, a standard-size advert banner, comes from its XAML.
+ */
+using Xamarin.Forms;
+
+namespace Evvonia.TemplatesAppointmentList
+{
+    public partial class AdvertCellView : ViewCell
+    {
+        public AdvertCellView()
+        {
+            InitializeComponent();
+        }
+    }
+}
