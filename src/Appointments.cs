@@ -6,7 +6,7 @@ using System.Xml.Linq;
 using Evvonia.Helpers;
 using Acr.UserDialogs;
 
-namespace Evvonia
+namespace Evvonia.Data
 {
 
 	public class Appointment

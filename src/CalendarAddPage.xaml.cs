@@ -7,6 +7,7 @@ using Xamarin.Forms.Xaml;
 using Plugin.Calendars;
 using Plugin.Permissions;
 using Acr.UserDialogs;
+using Evvonia.Data;
 
 namespace Evvonia
 {

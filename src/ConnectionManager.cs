@@ -147,7 +147,7 @@ namespace Evvonia
 
 		public static async Task<XDocument> RefreshTagDetailFromServer(int tagID) {
 			var dataSource = new List<string>();
-			dataSource.Add("https://storage.example/datatags/");
+			dataSource.Add(Settings.TagDetailsUrl);
 
 			var xDoc = await ConnectionManager.GetXMLFile(string.Format ("{0}-{1}.xml", Settings.CurrentCalendarID.ToString(), tagID.ToString()),
 				dataSource);

@@ -25,7 +25,7 @@ namespace Evvonia
 
         private void SetInAppPurchasesOptions()
         {
-            List<InAppBillingProduct> inAppPurchasesList = Settings.AllAvailableInAppPurchases;
+            List<InAppBillingProduct> inAppPurchasesList = new List<InAppBillingProduct>(Settings.AllAvailableInAppPurchases);
 
             if (inAppPurchasesList.Count == 0)
             {

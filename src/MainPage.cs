@@ -4,7 +4,6 @@
 using Xamarin.Forms;
 namespace Evvonia
 {
-	[Xamarin.Forms.Xaml.XamlFilePathAttribute("MainPage.xaml")]
 	[System.ComponentModel.DesignTimeVisible(false)]
 	public partial class MainPage : ContentPage
 	{

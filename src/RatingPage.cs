@@ -9,7 +9,6 @@ using Evvonia.Helpers;
 using Xamarin.Forms;
 namespace Evvonia
 {
-	[Xamarin.Forms.Xaml.XamlFilePathAttribute("RatingPage.xaml")]
 	public partial class RatingPage : ContentPage
 	{
 		public RatingPage()

@@ -5,7 +5,6 @@ using Xamarin.Forms;
 
 namespace Evvonia
 {
-	[Xamarin.Forms.Xaml.XamlFilePathAttribute("RootPage.xaml")]
 	public partial class RootPage : Xamarin.Forms.TabbedPage
 	{
 		public RootPage()

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using Acr.UserDialogs;
+using Evvonia.Data;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

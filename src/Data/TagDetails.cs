@@ -1,6 +1,5 @@
 using Acr.UserDialogs;
 using Evvonia.Helpers;
-using Evvonia.Interface;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -38,6 +38,7 @@ namespace Evvonia.Helpers
 		const string tagsXmlKey = "tagsxml_key";
 		const string tagsIconsUriKey = "tagsiconsuri_key";
 		const string tagsIconsLargeUriKey = "tagsiconslargeuri_key";
+		const string tagDetailsUriKey = "tagdetailsuri_key";
 		const string iOSAppStoreLinkKey = "iosappstorelink_key";
 		const string androidAppStoreLinkKey = "androidappstorelink_key";
 		const string appDownloadLinkKey = "appdownloadlink_key";
@@ -112,6 +113,10 @@ namespace Evvonia.Helpers
 						where xml2.Attribute("type").Value == "tagsiconslarge"
 						select xml2).FirstOrDefault();
 				Settings.TagsIconsLargeUrl = item.Value;
+				item = (from xml2 in calendarRootNode.Descendants("uri")
+						where xml2.Attribute("type").Value == "tagdetails"
+						select xml2).FirstOrDefault();
+				Settings.TagDetailsUrl = item.Value;
                 item = (from xml2 in calendarRootNode.Descendants("uri")
                         where xml2.Attribute("type").Value == "iOSAppStore"
                         select xml2).FirstOrDefault();
@@ -270,6 +275,17 @@ namespace Evvonia.Helpers
 			set
 			{
 				AppSettings.AddOrUpdateValue(tagsIconsLargeUriKey, value);
+			}
+		}
+		public static string TagDetailsUrl
+		{
+			get
+			{
+				return AppSettings.GetValueOrDefault(tagDetailsUriKey, string.Empty);
+			}
+			set
+			{
+				AppSettings.AddOrUpdateValue(tagDetailsUriKey, value);
 			}
 		}
 		public static int DaysWithoutLicense

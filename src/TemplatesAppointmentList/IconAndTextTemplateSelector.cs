@@ -1,3 +1,4 @@
+using Evvonia.Data;
 using Xamarin.Forms;
 
 namespace Evvonia.TemplatesAppointmentList

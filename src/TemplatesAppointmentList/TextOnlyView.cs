@@ -4,7 +4,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Acr.UserDialogs;
-using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 
 namespace Evvonia.TemplatesAppointmentList
 {

@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using DataServer;
+using Phone;
+using Xamarin.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Evvonia.Tests
+{
+    /// <summary>
+    /// Each test starts from empty settings with the sample feeds served, and works the app as a
+    /// user does through the phone stand-in; alerts are answered with the lines given to Answer.
+    /// </summary>
+    public abstract class AppTest : IDisposable
+    {
+        static readonly string settingsFile = Path.Combine(Path.GetTempPath(), $"evvonia-tests-{Environment.ProcessId}.json");
+        protected static HttpListener Server;
+        readonly TextWriter console = Console.Out;
+        protected readonly StringWriter Output = new StringWriter();
+
+        static AppTest()
+        {
+            Environment.SetEnvironmentVariable("SETTINGS_FILE", settingsFile);
+            Server = FeedServer.Start(FeedServer.Folder, FeedServer.Port);
+        }
+
+        protected AppTest()
+        {
+            File.Delete(settingsFile);
+            Console.SetOut(Output);
+            Answer();
+        }
+
+        public void Dispose()
+        {
+            Console.SetOut(console);
+        }
+
+        protected static void Answer(params string[] lines)
+        {
+            Console.SetIn(new StringReader(string.Join("\n", lines)));
+        }
+
+        protected static App Start() => Host.Start();
+
+        protected static T Tab<T>() where T : Page
+        {
+            var tabs = (TabbedPage)((NavigationPage)Host.App.MainPage).RootPage;
+            var page = tabs.Children.OfType<T>().Single();
+            Host.Run(() => tabs.CurrentPage = page);
+            Host.Run(page.SendAppearing);
+            return page;
+        }
+
+        protected static T Shown<T>() where T : Page => Assert.IsType<T>(Host.ShownPage);
+
+        protected static List<string> Screen() => Host.Screen();
+
+        protected static IEnumerable<T> All<T>(Element root) where T : Element
+        {
+            foreach (var child in ((IElementController)root).LogicalChildren)
+            {
+                if (child is T match)
+                {
+                    yield return match;
+                }
+                foreach (var inner in All<T>(child))
+                {
+                    yield return inner;
+                }
+            }
+        }
+
+        protected static void Click(Element root, string text)
+        {
+            var button = All<Button>(root).Single(b => b.Text == text);
+            Host.Run(() => ((IButtonController)button).SendClicked());
+        }
+
+        protected static void Toolbar(Page page, string text)
+        {
+            var item = page.ToolbarItems.Single(t => t.Text == text);
+            Host.Run(() => ((IMenuItemController)item).Activate());
+        }
+
+        protected static void TapRow(ListView list, int group, int row)
+        {
+            Host.Run(() => list.NotifyRowTapped(group, row, null));
+        }
+
+        protected static void Tap(View view)
+        {
+            Host.Run(() => ((TapGestureRecognizer)view.GestureRecognizers[0]).SendTapped(view));
+        }
+
+        protected static void Appear(Page page) => Host.Run(page.SendAppearing);
+    }
+}
