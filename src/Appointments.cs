@@ -233,7 +233,7 @@ namespace Evvonia.Data
 						foreach (var prod in allPruchsesFromStore) {
 
 							// last year license Info
-							if (prod.ProductId == Sales.LicenseTypes.YearSubscription.ToString ()) {
+							if (prod.ProductId.Contains (Sales.LicenseTypes.YearSubscription.ToString ())) {
 								priceInfo = $" Eine Jahreslizenz kostet nur {prod.LocalizedPrice} und Du unterstützt damit die Weiterentwicklung dieses Kalenders.";
 							}
 						}

@@ -151,7 +151,7 @@ namespace Evvonia
           else
           {
             var lastUpdateText = Helpers.General.DateToText(Helpers.Settings.LastDataRetrievalAppointments.ToLocalTime(), "Seit ");
-            await Acr.UserDialogs.UserDialogs.Instance.AlertAsync(string.Format("Bitte prüfe die Verbindung. Seit {0} wurden die neuen Daten nicht mehr vom Server geladen.", lastUpdateText), "Keine Internetverbindung", "OK");
+            await Acr.UserDialogs.UserDialogs.Instance.AlertAsync(string.Format("Bitte prüfe die Verbindung. {0} wurden die neuen Daten nicht mehr vom Server geladen.", lastUpdateText), "Keine Internetverbindung", "OK");
           }
         }
         //load from local storage

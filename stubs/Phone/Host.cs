@@ -67,6 +67,8 @@ namespace Phone
                 ShowPages(App);
                 App.DescendantAdded += (sender, e) => ShowPages(e.Element);
                 App.ModalPushing += (sender, e) => ShowPages(e.Modal);
+                App.ModalPushed += (sender, e) => Swap(App.MainPage.Navigation.ModalStack.Reverse().Skip(1).FirstOrDefault() ?? App.MainPage, e.Modal);
+                App.ModalPopped += (sender, e) => Swap(e.Modal, App.MainPage.Navigation.ModalStack.LastOrDefault() ?? App.MainPage);
                 App.SendStart();
                 App.MainPage.SendAppearing();
             });
@@ -200,6 +202,12 @@ namespace Phone
             lines.Add(indent + string.Join(" · ", row));
         }
 
+        static void Swap(Page leaving, Page coming)
+        {
+            leaving?.SendDisappearing();
+            coming?.SendAppearing();
+        }
+
         static void Answer(AlertArguments alert)
         {
             var buttons = new[] { alert.Accept, alert.Cancel }.Where(b => b != null);
@@ -210,12 +218,24 @@ namespace Phone
             alert.SetResult(accepted);
         }
 
-        // The phone draws every page that is shown, which lets the page raise alerts.
+        // The phone draws every page that is shown, which lets the page raise alerts, and lets a
+        // page appear when it comes to the front and disappear when it leaves it.
         static void ShowPages(Element element)
         {
-            if (element is Page page)
+            if (element is Page page && !page.IsPlatformEnabled)
             {
                 page.IsPlatformEnabled = true;
+                if (page is NavigationPage navigation)
+                {
+                    var current = navigation.CurrentPage;
+                    navigation.Pushed += (sender, e) => Swap(current, current = e.Page);
+                    navigation.Popped += (sender, e) => Swap(e.Page, current = navigation.CurrentPage);
+                }
+                else if (page is TabbedPage tabs)
+                {
+                    var current = tabs.CurrentPage;
+                    tabs.CurrentPageChanged += (sender, e) => Swap(current, current = tabs.CurrentPage);
+                }
             }
             foreach (var child in ((IElementController)element).LogicalChildren)
             {

@@ -53,17 +53,21 @@ namespace Evvonia.Tests
             var tabs = (TabbedPage)((NavigationPage)Host.App.MainPage).RootPage;
             var page = tabs.Children.OfType<T>().Single();
             Host.Run(() => tabs.CurrentPage = page);
-            Host.Run(page.SendAppearing);
             return page;
         }
 
         protected static T Shown<T>() where T : Page => Assert.IsType<T>(Host.ShownPage);
 
-        protected static List<string> Screen() => Host.Screen();
+        protected static string Screen() => string.Join("\n", Host.Screen());
 
         protected static IEnumerable<T> All<T>(Element root) where T : Element
         {
-            foreach (var child in ((IElementController)root).LogicalChildren)
+            var children = ((IElementController)root).LogicalChildren.ToList();
+            if (root is ListView list)
+            {
+                children.AddRange(new[] { list.Header, list.Footer }.OfType<Element>());
+            }
+            foreach (var child in children)
             {
                 if (child is T match)
                 {
@@ -97,7 +101,5 @@ namespace Evvonia.Tests
         {
             Host.Run(() => ((TapGestureRecognizer)view.GestureRecognizers[0]).SendTapped(view));
         }
-
-        protected static void Appear(Page page) => Host.Run(page.SendAppearing);
     }
 }

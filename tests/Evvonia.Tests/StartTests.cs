@@ -16,7 +16,7 @@ namespace Evvonia.Tests
             var root = Assert.IsType<RootPage>(navigation.RootPage);
             Assert.Equal(new[] { "Termine", "Teams", "Filter", "Info" }, root.Children.Select(c => c.Title));
             Assert.Contains("[Analytics] Application Start 2.1 on Android", Output.ToString());
-            Assert.Contains("FC Bayern München - Borussia Dortmund", string.Join("\n", Screen()));
+            Assert.Contains("FC Bayern München - Borussia Dortmund", Screen());
         }
     }
 }
