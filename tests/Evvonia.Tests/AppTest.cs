@@ -97,6 +97,17 @@ namespace Evvonia.Tests
             Host.Run(() => list.NotifyRowTapped(group, row, null));
         }
 
+        protected static AppointmentPage OpenMatch(string subject)
+        {
+            var list = Tab<AppointmentsPage>().FindByName<ListView>("allAppointments");
+            var groups = ((IEnumerable<Data.AppointmentListGrouped>)list.ItemsSource).ToList();
+            var group = groups.FindIndex(g => g.Any(a => a.Subject == subject));
+            TapRow(list, group, groups[group].ToList().FindIndex(a => a.Subject == subject));
+            return Shown<AppointmentPage>();
+        }
+
+        protected static void Back() => Host.Run(() => Host.App.MainPage.SendBackButtonPressed());
+
         protected static void Tap(View view)
         {
             Host.Run(() => ((TapGestureRecognizer)view.GestureRecognizers[0]).SendTapped(view));
