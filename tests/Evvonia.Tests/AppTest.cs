@@ -82,8 +82,13 @@ namespace Evvonia.Tests
 
         protected static void Click(Element root, string text)
         {
-            var button = All<Button>(root).Single(b => b.Text == text);
+            var button = All<Button>(root).Single(b => b.Text == text && Visible(b));
             Host.Run(() => ((IButtonController)button).SendClicked());
+        }
+
+        static bool Visible(Element element)
+        {
+            return element == null || (!(element is VisualElement visual) || visual.IsVisible) && Visible(element.Parent);
         }
 
         protected static void Toolbar(Page page, string text)
