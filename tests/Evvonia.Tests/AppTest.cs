@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Xml.Linq;
 using DataServer;
 using Phone;
 using Xamarin.Forms;
@@ -109,6 +110,15 @@ namespace Evvonia.Tests
             var group = groups.FindIndex(g => g.Any(a => a.Subject == subject));
             TapRow(list, group, groups[group].ToList().FindIndex(a => a.Subject == subject));
             return Shown<AppointmentPage>();
+        }
+
+        /// <summary>Leaves in the cached feed only the matches that keep holds true for.</summary>
+        protected static void KeepCachedMatches(Func<DateTime, string, bool> keep)
+        {
+            var feed = Evvonia.Helpers.Settings.AppointmentsXML;
+            string Field(XElement item, string name) => item.Elements().FirstOrDefault(e => e.Name.LocalName == name)?.Value;
+            feed.Descendants("item").Where(i => !keep(DateTime.TryParse(Field(i, "StartDate"), out var start) ? start : DateTime.MinValue, Field(i, "Tags") ?? "")).ToList().Remove();
+            Evvonia.Helpers.Settings.AppointmentsXML = feed;
         }
 
         protected static void Back() => Host.Run(() => Host.App.MainPage.SendBackButtonPressed());

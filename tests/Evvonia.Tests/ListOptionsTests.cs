@@ -72,9 +72,7 @@ namespace Evvonia.Tests
             Start();
             var page = Shown<AppointmentsPage>();
             // A cached feed with no matches past the free days, and a favourite that plays in none.
-            var feed = Settings.AppointmentsXML;
-            feed.Descendants("item").Where(i => i.Elements().Any(e => e.Name.LocalName == "StartDate" && DateTime.Parse(e.Value) > DateTime.Today.AddDays(28))).Remove();
-            Settings.AppointmentsXML = feed;
+            KeepCachedMatches((start, tags) => start <= DateTime.Today.AddDays(28));
             Settings.MyFavoriteTags = new List<string> { "Spanien" };
 
             Toolbar(page, "Favoriten");

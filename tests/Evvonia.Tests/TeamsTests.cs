@@ -91,9 +91,7 @@ namespace Evvonia.Tests
         {
             Start();
             // Without matches past the free days the locked entry goes too.
-            var feed = Settings.AppointmentsXML;
-            feed.Descendants("item").Where(i => i.Elements().Any(e => e.Name.LocalName == "Tags" && e.Value.Contains("Borussia Dortmund") || e.Name.LocalName == "StartDate" && DateTime.Parse(e.Value) > DateTime.Today.AddDays(28))).Remove();
-            Settings.AppointmentsXML = feed;
+            KeepCachedMatches((start, tags) => start <= DateTime.Today.AddDays(28) && !tags.Contains("Borussia Dortmund"));
             TapTeam(Tab<FavoritesPage>(), "Borussia Dortmund");
 
             var screen = Screen();
