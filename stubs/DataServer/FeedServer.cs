@@ -21,8 +21,9 @@ namespace DataServer
 
         static void Main(string[] args)
         {
-            Start(Folder, args.Length > 0 ? int.Parse(args[0]) : Port);
-            Console.WriteLine($"Serving {Folder} on http://localhost:{(args.Length > 0 ? args[0] : Port.ToString())}/");
+            var port = args.Length > 0 ? int.Parse(args[0]) : Port;
+            Start(Folder, port);
+            Console.WriteLine($"Serving {Folder} on http://localhost:{port}/");
             Thread.Sleep(Timeout.Infinite);
         }
 

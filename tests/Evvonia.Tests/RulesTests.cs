@@ -22,7 +22,7 @@ namespace Evvonia.Tests
         public void DateToTextNamesPastAndComingTimes()
         {
             var now = DateTime.Now;
-            string Ago(int minutes) => General.DateToText(now.AddMinutes(-minutes), "Seit ");
+            string Ago(int minutes) => General.DateToText(now.AddMinutes(-minutes).AddSeconds(-1), "Seit ");
             if (now.Hour >= 3)
             {
                 Assert.Equal("jetzt", Ago(0));
