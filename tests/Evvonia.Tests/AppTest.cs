@@ -103,12 +103,17 @@ namespace Evvonia.Tests
             Host.Run(() => list.NotifyRowTapped(group, row, null));
         }
 
+        /// <summary>Taps the first row of a grouped list whose item matches.</summary>
+        protected static void TapRow<T>(ListView list, Func<T, bool> match)
+        {
+            var groups = ((IEnumerable<IEnumerable<T>>)list.ItemsSource).Select(g => g.ToList()).ToList();
+            var group = groups.FindIndex(g => g.Any(match));
+            TapRow(list, group, groups[group].FindIndex(i => match(i)));
+        }
+
         protected static AppointmentPage OpenMatch(string subject)
         {
-            var list = Tab<AppointmentsPage>().FindByName<ListView>("allAppointments");
-            var groups = ((IEnumerable<Data.AppointmentListGrouped>)list.ItemsSource).ToList();
-            var group = groups.FindIndex(g => g.Any(a => a.Subject == subject));
-            TapRow(list, group, groups[group].ToList().FindIndex(a => a.Subject == subject));
+            TapRow<Data.Appointment>(Tab<AppointmentsPage>().FindByName<ListView>("allAppointments"), a => a.Subject == subject);
             return Shown<AppointmentPage>();
         }
 

@@ -15,10 +15,7 @@ namespace Evvonia.Tests
     {
         static void TapTeam(FavoritesPage page, string name)
         {
-            var list = page.FindByName<ListView>("allTags");
-            var groups = ((IEnumerable<TagListGrouped>)list.ItemsSource).ToList();
-            var group = groups.FindIndex(g => g.Any(t => t.TagName == name));
-            TapRow(list, group, groups[group].ToList().FindIndex(t => t.TagName == name));
+            TapRow<Tag>(page.FindByName<ListView>("allTags"), t => t.TagName == name);
         }
 
         [Fact]
