@@ -243,7 +243,7 @@ namespace Evvonia
             }
             else
             {
-                Helpers.Settings.MySearchDate = DateTime.UtcNow.Date.AddDays(SelectedDate.SelectedIndex - 1);
+                Helpers.Settings.MySearchDate = DateTime.Today.AddDays(SelectedDate.SelectedIndex - 1);
             }
             await Navigation.PopModalAsync();
         }

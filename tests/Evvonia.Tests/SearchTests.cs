@@ -49,6 +49,30 @@ namespace Evvonia.Tests
         }
 
         [Fact]
+        public void SearchingByDayKeepsTheLocalDayWhileTheUtcDateDiffers()
+        {
+            var zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", DateTime.UtcNow.Hour >= 12 ? "Etc/GMT-14" : "Etc/GMT+12");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                Start();
+                var list = Shown<AppointmentsPage>();
+                var search = OpenSearch(list);
+                Host.Run(() => search.FindByName<Picker>("SelectedDate").SelectedIndex = 2);
+                Click(search, "Suchen");
+                Assert.Equal(DateTime.Today.AddDays(1), Settings.MySearchDate);
+                Assert.Contains("# Morgen (", Screen());
+                Assert.DoesNotContain("# Heute (", Screen());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+
+        [Fact]
         public void TeamsAreProposedAndChosenUpToTwenty()
         {
             Start();
