@@ -62,8 +62,9 @@ namespace Evvonia.Tests
                 Host.Run(() => search.FindByName<Picker>("SelectedDate").SelectedIndex = 2);
                 Click(search, "Suchen");
                 Assert.Equal(DateTime.Today.AddDays(1), Settings.MySearchDate);
-                Assert.Contains("# Morgen (", Screen());
-                Assert.DoesNotContain("# Heute (", Screen());
+                var screen = Screen();
+                Assert.Contains("# Morgen (", screen);
+                Assert.DoesNotContain("# Heute (", screen);
             }
             finally
             {
