@@ -203,7 +203,7 @@ namespace Evvonia.Data
 								if (!appointmentItems.Contains (newAppointment)) {
 									if (onlyTheseTags != null && onlyTheseTags.Count > 0) {
 										foreach (var tagname in onlyTheseTags) {
-											if (newAppointment.Tags.Contains (tagname)) {
+											if (newAppointment.TagList.Contains (tagname)) {
 												appointmentItems.Add (newAppointment);
 												break;
 											}

@@ -45,8 +45,8 @@ namespace Evvonia
 		private static async Task<XDocument> GetXMLFile(string filename, List<string> rootUrls) {
 			XDocument xmlSourceX = null;
 			if (!string.IsNullOrEmpty (filename)) {
-				try {
-					foreach (string rootURL in rootUrls) {
+				foreach (string rootURL in rootUrls) {
+					try {
 						if (IsOnline (rootURL)) {
 							var url = string.Format ("{0}{1}", rootURL, filename);
 							var client = new HttpClient {Timeout = TimeSpan.FromSeconds (10)};
@@ -72,10 +72,10 @@ namespace Evvonia
 						if (xmlSourceX != null) {
 							break;
 						}
+					} catch (Exception e) {
+						General.TrackEvent (string.Format ("Error downloading '{0}': {1}", filename, e.Message));
+						xmlSourceX = null;
 					}
-				} catch (Exception e) {
-					General.TrackEvent (string.Format ("Error downloading '{0}': {1}", filename, e.Message));
-					xmlSourceX = null;
 				}
 			} else {
 				xmlSourceX = null;

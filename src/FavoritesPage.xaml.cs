@@ -61,13 +61,14 @@ namespace Evvonia
 
         async void ToggleFavorite_Clicked(object sender, EventArgs e)
         {
-            grouped = TagListGrouped.GetTagList(!FavoritesOnly);
-            if (!FavoritesOnly && grouped.Count == 0)
+            var toggledGrouped = TagListGrouped.GetTagList(!FavoritesOnly);
+            if (!FavoritesOnly && toggledGrouped.Count == 0)
             {
                 await UserDialogs.Instance.AlertAsync("Bitte wähle zunächst Deine favorisierten Teams aus.", "Keine Favoriten gewählt");
             }
             else
             {
+                grouped = toggledGrouped;
                 FavoritesOnly = !FavoritesOnly;
                 await RefreshDisplay(false);
 

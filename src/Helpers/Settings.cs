@@ -186,7 +186,10 @@ namespace Evvonia.Helpers
             // Reads the settings XML embedded in the assembly that holds
             // VersionUpdateInformationPage. The manifest resource name must match exactly, or no
             // stream is found.
-            return XDocument.Load(typeof(VersionUpdateInformationPage).GetTypeInfo().Assembly.GetManifestResourceStream("Evvonia.Helpers.Settings.xml"));
+            using (var stream = typeof(VersionUpdateInformationPage).GetTypeInfo().Assembly.GetManifestResourceStream("Evvonia.Helpers.Settings.xml"))
+            {
+                return XDocument.Load(stream);
+            }
         }
 
         #region Settings
@@ -682,7 +685,11 @@ namespace Evvonia.Helpers
 				string currentVersion = Settings.CurrentAppVersion;
 				string newestAppVersion = string.Empty;
 
-				XDocument rd = XDocument.Load(assembly.GetManifestResourceStream("Evvonia.Helpers.History.xml"));
+				XDocument rd;
+				using (var stream = assembly.GetManifestResourceStream("Evvonia.Helpers.History.xml"))
+				{
+					rd = XDocument.Load(stream);
+				}
                 foreach (var xml in rd.Element("history").Nodes())
 				{
 					XElement version = (XElement)xml;

@@ -28,13 +28,16 @@ namespace Evvonia.Tests
             Assert.Contains("[Toast] Ein fehlerhafter Termin wird nicht angezeigt.", Output.ToString());
 
             // The store's prices are known after the first load, so a refresh names the year price.
+            // A root that can't be reached is passed over for the next.
             Settings.IgnoreLocations = new List<string> { "Sport1" };
+            Settings.RootURLs = new List<string> { "http://localhost:1/", Settings.RootURLs[0] };
             var list = page.FindByName<ListView>("allAppointments");
             Host.Run(((IListViewController)list).SendRefreshing);
             Assert.DoesNotContain("Sport1", Screen());
             var locked = ((IEnumerable<AppointmentListGrouped>)list.ItemsSource).SelectMany(g => g).Single(a => a.Subject == "2 weitere Spiele");
             Assert.Contains("Eine Jahreslizenz kostet nur 9,99 €", locked.Details);
             Assert.False(list.IsRefreshing);
+            Assert.DoesNotContain("Keine Internetverbindung", Output.ToString());
         }
 
         [Fact]

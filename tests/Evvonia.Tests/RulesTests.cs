@@ -132,7 +132,7 @@ namespace Evvonia.Tests
         {
             var day = DateTime.Today.AddDays(1).AddHours(18);
             var feed = Feeds.Of(
-                Feeds.Match(1, day, place: "ARD"),
+                Feeds.Match(1, day, place: "ARD", tags: "Team A, Team C II"),
                 Feeds.Match(2, day, place: "Sky", tags: "Hertha BSC, Team C"),
                 Feeds.Match(3, day.AddDays(1), category: "Pokal"),
                 Feeds.Match(4, DateTime.Now.AddHours(-3)),

@@ -31,6 +31,9 @@ namespace Evvonia.Tests
 
             Toolbar(teams, "Favorite");
             Assert.Contains("[Alert] Keine Favoriten gewählt:", Output.ToString());
+            Host.Run(() => teams.FindByName<SearchBar>("TeamSearchBar").Text = "bay");
+            Host.Run(() => teams.FindByName<SearchBar>("TeamSearchBar").Text = "");
+            Assert.Contains("# Bundesliga\n  - (Bild http://localhost:5311/icons/fc_bayern_muenchen.png) · FC Bayern München", Screen());
 
             TapTeam(teams, "Hertha BSC");
             Assert.Contains("Hertha BSC", Settings.MyFavoriteTags);
