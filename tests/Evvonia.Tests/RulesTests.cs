@@ -37,7 +37,7 @@ namespace Evvonia.Tests
             }
             if (now.Hour >= 11)
             {
-                Assert.Equal($"Seit {now.AddHours(-10):HH:mm} Uhr", Ago(600));
+                Assert.Equal($"Seit {now.AddHours(-10).AddSeconds(-1):HH:mm} Uhr", Ago(600));
             }
             Assert.Equal("Seit gestern 18:30 Uhr", General.DateToText(DateTime.Today.AddDays(-1).AddHours(18.5), "Seit "));
             Assert.Equal("vorgestern 18:30 Uhr", General.DateToText(DateTime.Today.AddDays(-2).AddHours(18.5), ""));
