@@ -23,6 +23,7 @@ namespace Evvonia.Tests
         {
             Start();
             var teams = Tab<FavoritesPage>();
+            var searchBar = teams.FindByName<SearchBar>("TeamSearchBar");
 
             var screen = Screen();
             Assert.Contains("# Bundesliga\n  - (Bild http://localhost:5311/icons/fc_bayern_muenchen.png) · FC Bayern München", screen);
@@ -31,8 +32,8 @@ namespace Evvonia.Tests
 
             Toolbar(teams, "Favorite");
             Assert.Contains("[Alert] Keine Favoriten gewählt:", Output.ToString());
-            Host.Run(() => teams.FindByName<SearchBar>("TeamSearchBar").Text = "bay");
-            Host.Run(() => teams.FindByName<SearchBar>("TeamSearchBar").Text = "");
+            Host.Run(() => searchBar.Text = "bay");
+            Host.Run(() => searchBar.Text = "");
             Assert.Contains("# Bundesliga\n  - (Bild http://localhost:5311/icons/fc_bayern_muenchen.png) · FC Bayern München", Screen());
 
             TapTeam(teams, "Hertha BSC");
@@ -42,10 +43,10 @@ namespace Evvonia.Tests
             Assert.DoesNotContain("FC Bayern München", Screen());
 
             Toolbar(teams, "Favorite");
-            Host.Run(() => teams.FindByName<SearchBar>("TeamSearchBar").Text = "bay");
+            Host.Run(() => searchBar.Text = "bay");
             Assert.Equal(new[] { "Bayer 04 Leverkusen", "FC Bayern München" }, ((IEnumerable<Tag>)teams.FindByName<ListView>("allTags").ItemsSource).Select(t => t.TagName));
 
-            Host.Run(() => teams.FindByName<SearchBar>("TeamSearchBar").Text = "");
+            Host.Run(() => searchBar.Text = "");
             TapTeam(teams, "Borussia Dortmund");
             Assert.Equal("Borussia Dortmund", Shown<FavoriteDetailsPage>().Title);
         }
