@@ -40,18 +40,18 @@ namespace Evvonia.Data
 		}
 
 		public static Tag ComputeTag(XElement xe) {
-			XNamespace empNameSpace = (XNamespace)Settings.ItemNamespace;
-			var appointment = new Tag();
+			XNamespace itemNamespace = Settings.ItemNamespace;
+			var tag = new Tag();
 
-			if (xe.Element(empNameSpace + "TagID") == null) {
-				appointment.TagID = -1;
+			if (xe.Element(itemNamespace + "TagID") == null) {
+				tag.TagID = -1;
 			} else {
-				appointment.TagID = Convert.ToInt32(xe.Element(empNameSpace + "TagID").Value);
+				tag.TagID = Convert.ToInt32(xe.Element(itemNamespace + "TagID").Value);
 			}
-			appointment.TagName = xe.Element(empNameSpace + "TagName").Value;
-			appointment.Category = xe.Element(empNameSpace + "Category").Value;
+			tag.TagName = xe.Element(itemNamespace + "TagName").Value;
+			tag.Category = xe.Element(itemNamespace + "Category").Value;
 
-			return appointment;
+			return tag;
 		}
 		public static Tag GetTagDetails(string tagName) {
 			if (Settings.TagsXML != null) {
@@ -77,8 +77,8 @@ namespace Evvonia.Data
 
 		public static List<Tag>  GetAllTagsFromLocal(bool FavoritesOnly, XDocument xDoc) {
 
-			var appointmentItems = new List<Tag> ();
-			var errortCount = 0;
+			var tagItems = new List<Tag> ();
+			var errorCount = 0;
 
 			if (xDoc != null) {
 
@@ -90,26 +90,26 @@ namespace Evvonia.Data
 					try {
 						var newTag = Tag.ComputeTag (itm);
 						if (!FavoritesOnly) {
-							appointmentItems.Add (newTag);
+							tagItems.Add (newTag);
 						} else if (myFavoriteTags.Contains (newTag.TagName)) {
-							appointmentItems.Add (newTag);
+							tagItems.Add (newTag);
 						}
 					}
 					catch (Exception) {
-						errortCount = errortCount + 1;
+						errorCount = errorCount + 1;
 					}
 				}
 			}
 
 			// Show message about errors to reading the appointments:
-			if (errortCount == 1) {
+			if (errorCount == 1) {
 				UserDialogs.Instance.Toast ("Ein fehlerhafter Termin wird nicht angezeigt.");
 			}
-			else if (errortCount > 1) {
-				UserDialogs.Instance.Toast (errortCount.ToString () + " fehlerhafte Termine werden nicht angezeigt.");
+			else if (errorCount > 1) {
+				UserDialogs.Instance.Toast (errorCount.ToString () + " fehlerhafte Termine werden nicht angezeigt.");
 			}
 
-			return appointmentItems;
+			return tagItems;
 
 		}
 	}
@@ -123,7 +123,7 @@ namespace Evvonia.Data
 
 		public static ObservableCollection<TagListGrouped> GetTagList(bool favoritesOnly) {
 			var xDoc = Settings.TagsXML;
-			var employeeListGrouped = new ObservableCollection<TagListGrouped>();
+			var tagListGrouped = new ObservableCollection<TagListGrouped>();
 			var myCategories = Settings.TagCategories;
 
 			if (myCategories == null || myCategories.Count == 0) {
@@ -144,9 +144,9 @@ namespace Evvonia.Data
 
 			if (myCategories != null) {
 
-				var employeeListGrouped2 = new TagListGrouped [myCategories.Count];
+				var tagGroups = new TagListGrouped [myCategories.Count];
 				for (int i = 0; i < myCategories.Count; i++) {
-					employeeListGrouped2[i] = new TagListGrouped { LongName = myCategories[i], ShortName = (i).ToString() };
+					tagGroups[i] = new TagListGrouped { LongName = myCategories[i], ShortName = i.ToString() };
 				}
 
 				// add all tags to the right group
@@ -157,8 +157,8 @@ namespace Evvonia.Data
 						for (int i = 0; i < myCategories.Count; i++) {
 							if (newTag.IsFavorite || !favoritesOnly) {
 								// show all or favorites only
-								if (newTag.Category == employeeListGrouped2[i].LongName || i == myCategories.Count - 1) {
-									employeeListGrouped2[i].Add(newTag);
+								if (newTag.Category == tagGroups[i].LongName || i == myCategories.Count - 1) {
+									tagGroups[i].Add(newTag);
 									break;
 								}
 							}
@@ -167,14 +167,14 @@ namespace Evvonia.Data
 				}
 
 				for (int i = 0; i < myCategories.Count; i++) {
-					if (employeeListGrouped2[i].Count > 0) {
-						employeeListGrouped.Add (employeeListGrouped2 [i]);
+					if (tagGroups[i].Count > 0) {
+						tagListGrouped.Add (tagGroups [i]);
 					}
 				}
 
 			}
 
-			return employeeListGrouped;
+			return tagListGrouped;
 
 		}
 
