@@ -92,40 +92,40 @@ namespace Evvonia.Data
 		}
 
 		public static Appointment ComputeAppointment(XElement xe) {
-			XNamespace empNameSpace = (XNamespace)Settings.ItemNamespace;
+			XNamespace itemNamespace = Settings.ItemNamespace;
 			var appointment = new Appointment();
 			int i;
-			int.TryParse (xe.Element(empNameSpace + "AppointmentID").Value, out i);
+			int.TryParse (xe.Element(itemNamespace + "AppointmentID").Value, out i);
 			appointment.AppointmentID = i;
-			int.TryParse (xe.Element(empNameSpace + "CalendarID").Value, out i);
+			int.TryParse (xe.Element(itemNamespace + "CalendarID").Value, out i);
 			appointment.CalendarID = i;
-			appointment.Subject = xe.Element(empNameSpace + "Subject").Value;
-			appointment.Place = xe.Element(empNameSpace + "Place").Value;
-			appointment.ImageFilename = xe.Element (empNameSpace + "ImageFilename").Value;
-			appointment.ImageFilename2 = xe.Element (empNameSpace + "ImageFilename2").Value;
-			appointment.WebPathImageMatches  = createURL(xe.Element (empNameSpace + "WebPathImageMatches").Value);
-			appointment.WebPathImageApp  = createURL(xe.Element (empNameSpace + "WebPathImageApp").Value);
-			appointment.WebPathImageIcons  = createURL(xe.Element (empNameSpace + "WebPathImageIcons").Value);
+			appointment.Subject = xe.Element(itemNamespace + "Subject").Value;
+			appointment.Place = xe.Element(itemNamespace + "Place").Value;
+			appointment.ImageFilename = xe.Element (itemNamespace + "ImageFilename").Value;
+			appointment.ImageFilename2 = xe.Element (itemNamespace + "ImageFilename2").Value;
+			appointment.WebPathImageMatches  = createURL(xe.Element (itemNamespace + "WebPathImageMatches").Value);
+			appointment.WebPathImageApp  = createURL(xe.Element (itemNamespace + "WebPathImageApp").Value);
+			appointment.WebPathImageIcons  = createURL(xe.Element (itemNamespace + "WebPathImageIcons").Value);
 			DateTime dt;
-			DateTime.TryParse(xe.Element(empNameSpace + "StartDate").Value, out dt);
+			DateTime.TryParse(xe.Element(itemNamespace + "StartDate").Value, out dt);
 			appointment.StartDate = dt;
-			DateTime.TryParse (xe.Element (empNameSpace + "EndDate").Value, out dt);
+			DateTime.TryParse (xe.Element (itemNamespace + "EndDate").Value, out dt);
 			appointment.EndDate = dt;
-			appointment.URL = xe.Element (empNameSpace + "URL").Value;
-			int.TryParse (xe.Element (empNameSpace + "CategoryID").Value, out i);
+			appointment.URL = xe.Element (itemNamespace + "URL").Value;
+			int.TryParse (xe.Element (itemNamespace + "CategoryID").Value, out i);
 			appointment.CategoryID = i;
-			appointment.CategorySubject = xe.Element (empNameSpace + "CategorySubject").Value;
-			appointment.Details = xe.Element (empNameSpace + "Details").Value;
+			appointment.CategorySubject = xe.Element (itemNamespace + "CategorySubject").Value;
+			appointment.Details = xe.Element (itemNamespace + "Details").Value;
 			double d;
-			double.TryParse (xe.Element (empNameSpace + "Latitude").Value, out d);
+			double.TryParse (xe.Element (itemNamespace + "Latitude").Value, out d);
 			appointment.Latitude = d;
-			double.TryParse (xe.Element (empNameSpace + "Longitude").Value, out d);
+			double.TryParse (xe.Element (itemNamespace + "Longitude").Value, out d);
 			appointment.Longitude = d;
-			appointment.Tags = xe.Element (empNameSpace + "Tags").Value;
+			appointment.Tags = xe.Element (itemNamespace + "Tags").Value;
 			appointment.CacheImageDays = (int)((appointment.EndDate - DateTime.Today).TotalDays)+7;
-			appointment.WebSiteHomepage = xe.Element (empNameSpace + "WebSiteHomepage").Value;
-			appointment.SocialMediaSummary = xe.Element (empNameSpace + "SocialMediaSummary").Value;
-			appointment.SharingSummary = xe.Element (empNameSpace + "SharingSummary").Value;
+			appointment.WebSiteHomepage = xe.Element (itemNamespace + "WebSiteHomepage").Value;
+			appointment.SocialMediaSummary = xe.Element (itemNamespace + "SocialMediaSummary").Value;
+			appointment.SharingSummary = xe.Element (itemNamespace + "SharingSummary").Value;
 			return appointment;
 		}
 
@@ -153,7 +153,7 @@ namespace Evvonia.Data
 
 			var appointmentItems = new List<Appointment> ();
 			var hasLizenz = Settings.HasValidLicense;
-			var errortCount = 0;
+			var errorCount = 0;
 
 			if (xDoc != null) {
 
@@ -218,7 +218,7 @@ namespace Evvonia.Data
 						}
 					}
 					catch (Exception) {
-						errortCount = errortCount + 1;
+						errorCount = errorCount + 1;
 					}
 				}
 
@@ -257,11 +257,11 @@ namespace Evvonia.Data
 			}
 
 			// Show message about errors to reading the appointments:
-			if (errortCount == 1) {
+			if (errorCount == 1) {
 				UserDialogs.Instance.Toast ("Ein fehlerhafter Termin wird nicht angezeigt.");
 			}
-			else if (errortCount > 1) {
-				UserDialogs.Instance.Toast (errortCount.ToString () + " fehlerhafte Termine werden nicht angezeigt.");
+			else if (errorCount > 1) {
+				UserDialogs.Instance.Toast (errorCount.ToString () + " fehlerhafte Termine werden nicht angezeigt.");
 			}
 
 			return appointmentItems;
@@ -297,7 +297,7 @@ namespace Evvonia.Data
 
 		}
 		public static ObservableCollection<AppointmentListGrouped> GetAppointmentList(bool favoritesOnly, bool FilteredByLocation, bool FilteredByCategory, DateTime filterDate) {
-			var AppointmentListGrouped = new ObservableCollection<AppointmentListGrouped>();
+			var appointmentListGrouped = new ObservableCollection<AppointmentListGrouped>();
 			var allAppointments = Appointment.GetAllAppointmentsFromLocal ();
 
 			if (allAppointments.Count > 0) {
@@ -316,7 +316,7 @@ namespace Evvonia.Data
 					if (appointment.StartDate.Date > lastDate) {
 
 						if (tmpAppointmentGroup != null) {
-							AppointmentListGrouped.Add (tmpAppointmentGroup);
+							appointmentListGrouped.Add (tmpAppointmentGroup);
 						}
 
 						lastDate = appointment.StartDate.Date;
@@ -370,10 +370,10 @@ namespace Evvonia.Data
 				}
 
 				if (tmpAppointmentGroup != null && tmpAppointmentGroup.Items.Count > 0)
-					AppointmentListGrouped.Add (tmpAppointmentGroup);
+					appointmentListGrouped.Add (tmpAppointmentGroup);
 			}
 
-			return AppointmentListGrouped;
+			return appointmentListGrouped;
 		}
 
 

@@ -34,8 +34,8 @@ namespace Evvonia
 
       {//try to read data from local storage first to avoid delay
         var appointments = Data.Appointment.GetAllAppointmentsFromLocal();
-        var AppointmentListGrouped = Data.AppointmentListGrouped.GetAppointmentList();
-        allAppointments.ItemsSource = AppointmentListGrouped;
+        var appointmentListGrouped = Data.AppointmentListGrouped.GetAppointmentList();
+        allAppointments.ItemsSource = appointmentListGrouped;
         allAppointments.ItemTemplate = new TemplatesAppointmentList.IconAndTextTemplateSelector();
         FlowAppointments.FlowItemsSource = appointments;
         if (Helpers.Settings.SelectedView == "ImagesView")
@@ -156,8 +156,8 @@ namespace Evvonia
         }
         //load from local storage
         var appointments = Data.Appointment.GetAllAppointmentsFromLocal();
-        var AppointmentListGrouped = Data.AppointmentListGrouped.GetAppointmentList();
-        allAppointments.ItemsSource = AppointmentListGrouped;
+        var appointmentListGrouped = Data.AppointmentListGrouped.GetAppointmentList();
+        allAppointments.ItemsSource = appointmentListGrouped;
         FlowAppointments.FlowItemsSource = appointments;
         if (Evvonia.Helpers.Settings.IsSearchActive())
         {
@@ -238,13 +238,13 @@ namespace Evvonia
 
     async void ShareApp_Clicked(object sender, EventArgs e)
     {
-      var ShareMessage = new ShareMessage();
+      var shareMessage = new ShareMessage();
       var impressum = new Data.Impressum();
-      ShareMessage.Title = impressum.Title;
-      ShareMessage.Text = "In dieser kostenlosen App findest Du die nächsten Spiele die live im Fernsehen oder Stream gezeigt werden:";
-      ShareMessage.Url = Helpers.Settings.AppDownloadLink;
+      shareMessage.Title = impressum.Title;
+      shareMessage.Text = "In dieser kostenlosen App findest Du die nächsten Spiele die live im Fernsehen oder Stream gezeigt werden:";
+      shareMessage.Url = Helpers.Settings.AppDownloadLink;
 
-      await CrossShare.Current.Share(ShareMessage);
+      await CrossShare.Current.Share(shareMessage);
     }
 
     async Task<bool> AskForRating()

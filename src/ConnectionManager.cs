@@ -100,14 +100,14 @@ namespace Evvonia
 			var appOS = CrossDeviceInfo.Current.Platform.ToString ();
 			var appVersion = Settings.CurrentAppVersion.Replace (".", "-");
 
-			var xmlEmp = await ConnectionManager.GetXMLFile(
+			var appointmentsXml = await ConnectionManager.GetXMLFile(
 				String.Format ("{0}-{1}-{2}.xml", Settings.ApplicationShortcut, appOS, appVersion),
 				Settings.RootURLs
 			);
-			if (xmlEmp == null) {
+			if (appointmentsXml == null) {
 				return false;
 			} else {
-				Settings.AppointmentsXML = xmlEmp;
+				Settings.AppointmentsXML = appointmentsXml;
 			}
 
 			return true;
