@@ -160,8 +160,8 @@ namespace Evvonia
 
         public static double GetGridContainerHeight(double itemCount, double columnCount, int rowHeight)
         {
-            var nullCol = Math.Ceiling(itemCount / columnCount);
-            return nullCol * rowHeight;
+            var rowCount = Math.Ceiling(itemCount / columnCount);
+            return rowCount * rowHeight;
         }
 
         #region Media Events

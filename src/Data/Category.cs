@@ -47,34 +47,34 @@ namespace Evvonia.Data
 
         public static List<Category> GetAllCategoriesFromLocal(bool FavoritesOnly, XDocument xDoc)
         {
-            var returnPlanCategory = new List<Category>();
+            var categories = new List<Category>();
 
             var elementErrorCounter = 0;
 
             if (xDoc != null)
             {
 
-                List<string> IgnoreCategories;
+                List<string> ignoreCategories;
 
                 if (FavoritesOnly)
                 {
-                    IgnoreCategories = Helpers.Settings.IgnoreCategories;
+                    ignoreCategories = Helpers.Settings.IgnoreCategories;
                 }
                 else
                 {
-                    IgnoreCategories = new List<string>();
+                    ignoreCategories = new List<string>();
                 }
 
                 foreach (var xElement in xDoc.Descendants("Category"))
                 {
                     try
                     {
-                        if (FavoritesOnly == false || !IgnoreCategories.Contains(xElement.Value))
+                        if (FavoritesOnly == false || !ignoreCategories.Contains(xElement.Value))
                         {
-                            returnPlanCategory.Add(new Category(xElement.Value));
+                            categories.Add(new Category(xElement.Value));
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         elementErrorCounter++;
                     }
@@ -90,7 +90,7 @@ namespace Evvonia.Data
                 Acr.UserDialogs.UserDialogs.Instance.Toast(elementErrorCounter + " fehlerhafte Einträge werden nicht angezeigt.");
             }
 
-            return returnPlanCategory;
+            return categories;
         }
     }
 }

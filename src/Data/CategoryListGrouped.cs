@@ -9,25 +9,25 @@ namespace Evvonia.Data
 
         public static ObservableCollection<CategoryListGrouped> GetCategoryList(bool favoritesOnly)
         {
-            var planList = new ObservableCollection<CategoryListGrouped>();
+            var categoryList = new ObservableCollection<CategoryListGrouped>();
 
-            var planItems = Category.GetAllCategoriesFromLocal(favoritesOnly);
+            var categories = Category.GetAllCategoriesFromLocal(favoritesOnly);
 
-            if (planItems.Count > 0)
+            if (categories.Count > 0)
             {
-                var plan = new CategoryListGrouped();
-                plan.LongName = "Kategorien";
-                plan.ShortName = "1";
+                var group = new CategoryListGrouped();
+                group.LongName = "Kategorien";
+                group.ShortName = "1";
 
-                foreach (var item in planItems)
+                foreach (var item in categories)
                 {
-                    plan.Add(item);
+                    group.Add(item);
 
                 }
-                planList.Add(plan);
+                categoryList.Add(group);
             }
 
-            return planList;
+            return categoryList;
         }
     }
 }
