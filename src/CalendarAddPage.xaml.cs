@@ -78,16 +78,16 @@ namespace Evvonia
             switch (Helpers.Settings.CalendarReminderMinutes)
             {
                 case 0:
-                    CalenderReminderMinutesLabel.Text = "Ich möchte keine Erinnerung vor Spielbeginn";
+                    CalendarReminderMinutesLabel.Text = "Ich möchte keine Erinnerung vor Spielbeginn";
                     break;
                 case 1:
-                    CalenderReminderMinutesLabel.Text = string.Format("Erinnere mich {0} Minute vor Spielbeginn", Helpers.Settings.CalendarReminderMinutes.ToString());
+                    CalendarReminderMinutesLabel.Text = string.Format("Erinnere mich {0} Minute vor Spielbeginn", Helpers.Settings.CalendarReminderMinutes.ToString());
                     break;
                 case 60:
-                    CalenderReminderMinutesLabel.Text = string.Format("Erinnere mich 1 Stunde vor Spielbeginn", Helpers.Settings.CalendarReminderMinutes.ToString());
+                    CalendarReminderMinutesLabel.Text = string.Format("Erinnere mich 1 Stunde vor Spielbeginn", Helpers.Settings.CalendarReminderMinutes.ToString());
                     break;
                 default:
-                    CalenderReminderMinutesLabel.Text = string.Format("Erinnere mich {0} Minuten vor Spielbeginn", Helpers.Settings.CalendarReminderMinutes.ToString());
+                    CalendarReminderMinutesLabel.Text = string.Format("Erinnere mich {0} Minuten vor Spielbeginn", Helpers.Settings.CalendarReminderMinutes.ToString());
                     break;
             }
         }

@@ -20,7 +20,7 @@ namespace Evvonia.Tests
             var picker = add.FindByName<Picker>("CalendarPicker");
             Assert.Equal(new[] { "Mein Kalender" }, picker.Items);
             Assert.Equal("Mein Kalender", Settings.SelectedCalendar);
-            var label = add.FindByName<Label>("CalenderReminderMinutesLabel");
+            var label = add.FindByName<Label>("CalendarReminderMinutesLabel");
             var slider = add.FindByName<Slider>("CalendarReminderMinutes");
             Assert.Equal("Erinnere mich 15 Minuten vor Spielbeginn", label.Text);
             Host.Run(() => slider.Value = 0);
