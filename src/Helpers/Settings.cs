@@ -90,15 +90,15 @@ namespace Evvonia.Helpers
                 XElement calendarRootNode = (from xml2 in rd.Descendants(calIdDescName)
                                              select xml2).FirstOrDefault();
 
-                List<string> urlisList = new List<string>();
+                List<string> urlList = new List<string>();
                 // Every root element under the calendar block is collected in document order and
                 // replaces the stored list.
                 foreach (var xml in from xml2 in calendarRootNode.Descendants("root")
                                     select xml2)
                 {
-                    urlisList.Add(xml.Value);
+                    urlList.Add(xml.Value);
                 }
-                Settings.RootURLs = urlisList;
+                Settings.RootURLs = urlList;
 
                 item = (from xml2 in calendarRootNode.Descendants("applicationshortcut")
                         select xml2).FirstOrDefault();
@@ -432,12 +432,12 @@ namespace Evvonia.Helpers
 		/// </summary>
 		static XDocument GetXDocument(string key)
 		{
-			string strTest = AppSettings.GetValueOrDefault(key, string.Empty);
-			if (string.IsNullOrEmpty(strTest))
+			string xml = AppSettings.GetValueOrDefault(key, string.Empty);
+			if (string.IsNullOrEmpty(xml))
 			{
 				return null;
 			}
-			return XDocument.Parse(strTest);
+			return XDocument.Parse(xml);
 		}
 		static void SetXDocument(string key, XDocument value)
 		{
@@ -445,8 +445,7 @@ namespace Evvonia.Helpers
 			{
 				// XDocument.ToString writes the indented markup without the XML declaration, which
 				// XDocument.Parse reads back without trouble.
-				string _outterXml = value.ToString();
-				AppSettings.AddOrUpdateValue(key, _outterXml);
+				AppSettings.AddOrUpdateValue(key, value.ToString());
 			}
 		}
 		public static string ItemNamespace
